@@ -17,7 +17,7 @@ public class ExitPageImage:MonoBehaviour {
 	 
 	void Start () 
 	{
-		
+		init();
 	}
 
 	

@@ -277,9 +277,9 @@ public class GameConfigs2015 : MonoBehaviour
 	}
 
     private static string MoreGamesPngLocation = string.Empty;
-    public static string getPngUrl(string str)
+    public static string getPngUrl(string str, string folder = null)
     {
-        return MoreGamesPngLocation + str.Split('.')[2] + ".jpg";
+        return (folder ?? MoreGamesPngLocation) + str.Split('.')[2] + ".jpg";
     }
     public static string getLinkToUrl(string str)
     {
@@ -361,7 +361,7 @@ public class GameConfigs2015 : MonoBehaviour
 				var node = newGames[i];
 				string bundleId = node.Attributes.GetNamedItem("packageID").Value;
 				
-				allFreegamesImgData[i] = getPngUrl(bundleId);
+				allFreegamesImgData[i] = getPngUrl(bundleId, FreeGamesPngLocation);
                 allFreegamesLinkData[i] = bundleId;
                 mee.StartCoroutine(loadFreeImage(i));
             }

@@ -53,7 +53,7 @@ public class ImageLoader : MonoBehaviour
 	{
 		if(!gameConfigs.LoadedNextScene)
 		{
-			
+			AsyncOperationObj = SceneManager.LoadSceneAsync(menuLevelName);
 		}
 		gameConfigs.LoadedNextScene=true;
 		}	 
