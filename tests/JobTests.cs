@@ -13,8 +13,8 @@ public class JobTests
 	static readonly string data = Path.Combine(AppContext.BaseDirectory, "data");
 	static readonly string log = Path.Combine(data, "requests.log");
 	static readonly WebProxy server = Serve();
+	static readonly string prefs = Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.txt");
 	readonly StringWriter output = new();
-	readonly string prefs = Path.GetTempFileName();
 
 	static int FreePort()
 	{
@@ -47,6 +47,7 @@ public class JobTests
 		HttpClient.DefaultProxy = server;
 		Console.SetOut(output);
 		File.Delete(log);
+		File.Delete(prefs);
 	}
 
 	static void Offline() => HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + FreePort());
