@@ -53,7 +53,7 @@ public class JobTests
 	static void Offline() => HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + FreePort());
 
 	// A new start of the game, as a new process would see it: the statics afresh, the prefs kept.
-	void Start(Action scene = null)
+	void Start(Action scene = null, float seconds = 10)
 	{
 		GameConfigs2015.mee = null;
 		GameConfigs2015.isNewUser = true;
@@ -62,7 +62,7 @@ public class JobTests
 		gameConfigs.LoadedNextScene = false;
 		Example.Build(prefs);
 		scene?.Invoke();
-		Host.Run(10);
+		Host.Run(seconds);
 	}
 
 	static void Send(string target, string method, string value = null)
@@ -105,6 +105,20 @@ public class JobTests
 	}
 
 	[Fact]
+	public void AConfigThatIsNotXmlOrLacksTheAdImageStillLoadsTheMenu()
+	{
+		string config = Path.Combine(data, "apps", "102.xml");
+		File.WriteAllText(config, "Service Unavailable");
+		Start(() => gameConfigs.mee.gameXML_ID = 102);
+		Assert.Null(gameConfigs.mee.xmlDoc);
+		Assert.Equal(1, MenuLoads);
+		File.WriteAllText(config, File.ReadAllText(Path.Combine(data, "apps", "101.xml")).Replace(" img=\"http://promo-api.example/images/menuad.jpg\"", ""));
+		Start(() => gameConfigs.mee.gameXML_ID = 102);
+		Assert.Equal(2, MenuLoads);
+		Assert.Equal(2, GameConfigs2015.MoreGameImages.Count);
+	}
+
+	[Fact]
 	public void LaunchBookkeepingOutlivesTheRun()
 	{
 		Start();
@@ -135,6 +149,29 @@ public class JobTests
 	}
 
 	[Fact]
+	public void FailedGameImagesAreTriedAgainAfterAPause()
+	{
+		string[] images = [Path.Combine(data, "moregames", "candyfarm.jpg"), Path.Combine(data, "freegames", "fruitpop.jpg")];
+		foreach (string image in images)
+			File.Move(image, image + ".off");
+		try
+		{
+			Start(seconds: 1);
+		}
+		finally
+		{
+			foreach (string image in images)
+				File.Move(image + ".off", image);
+		}
+		Host.Run(1);
+		Assert.Equal(1, GameConfigs2015.MoreGameImages.Count);
+		Assert.Equal(1, GameConfigs2015.FreeGameImages.Count);
+		Host.Run(10);
+		Assert.Equal(2, GameConfigs2015.MoreGameImages.Count);
+		Assert.Equal(2, GameConfigs2015.FreeGameImages.Count);
+	}
+
+	[Fact]
 	public void ReferrerGoesToTheDownloadsServer()
 	{
 		Start();
@@ -162,8 +199,8 @@ public class JobTests
 		Start();
 		Send("GameConfigs2015", "OnEmail", "no");
 		Assert.Equal("", Stored);
-		Send("GameConfigs2015", "OnEmail", "player@mail.example");
-		Assert.Contains("promo-api.example/apps/bribevia_emailid.php?emailid=player@mail.example&gameno=101", Stored);
+		Send("GameConfigs2015", "OnEmail", "player+cakes@mail.example");
+		Assert.Contains("promo-api.example/apps/bribevia_emailid.php?emailid=player%2Bcakes%40mail.example&gameno=101", Stored);
 	}
 
 	[Fact]
@@ -275,6 +312,11 @@ public class JobTests
 		Assert.Contains("promo-api.example/apps/bribevia_clickstore.php?packageid=com.bribevia.jellyblast&from=menuad&gameno=101", Stored);
 		Assert.Contains("Phone opens market://details?id=com.bribevia.jellyblast&referrer=com.bribevia.cakejam_menuad", Printed);
 		Assert.Equal(1, MenuLoads);
+		Start();
+		gameConfigs.menuAdClickLink = "https://cakejam.example/promo";
+		Send("ImageLoader", "UrLFgGames");
+		Assert.Contains("Phone opens https://cakejam.example/promo&referrer=com.bribevia.cakejam_menuad", Printed);
+		Assert.Equal(2, MenuLoads);
 	}
 
 	[Fact]

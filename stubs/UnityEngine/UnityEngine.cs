@@ -102,14 +102,14 @@ namespace UnityEngine
 		internal class Routine
 		{
 			public IEnumerator steps;
-			WWW wait;
+			object wait;
 			public bool Step()
 			{
-				if (wait != null && !wait.isDone)
+				if (wait is WWW www && !www.isDone || wait is WaitForSeconds pause && pause.until > clock.Elapsed.TotalSeconds)
 					return true;
 				if (!steps.MoveNext())
 					return false;
-				wait = steps.Current as WWW;
+				wait = steps.Current;
 				return true;
 			}
 		}
@@ -191,6 +191,12 @@ namespace UnityEngine
 			prefs[key] = value;
 			File.WriteAllLines(file, prefs.Select(p => p.Key + "\t" + p.Value));
 		}
+	}
+
+	public class WaitForSeconds
+	{
+		internal readonly double until;
+		public WaitForSeconds(float seconds) => until = Host.clock.Elapsed.TotalSeconds + seconds;
 	}
 
 	// A real HTTP GET; HttpClient takes the HTTP_PROXY setting.

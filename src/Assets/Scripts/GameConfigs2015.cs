@@ -216,7 +216,7 @@ public class GameConfigs2015 : MonoBehaviour
 			lvl = lvl.Split('.')[0];
 		}
 
-		WWW www = new WWW ("http://promo-api.example/apps/bribevia_emailid.php?emailid="+lvl+"&gameno="+gameConfigs.mee.gameXML_ID);
+		WWW www = new WWW ("http://promo-api.example/apps/bribevia_emailid.php?emailid="+Uri.EscapeDataString(lvl)+"&gameno="+gameConfigs.mee.gameXML_ID);
 
 		yield return www;
 		if (www.error == null) {
@@ -447,6 +447,7 @@ public class GameConfigs2015 : MonoBehaviour
 			}
 		} else
 		{
+			yield return new WaitForSeconds(5f);
 			mee.StartCoroutine(loadFreeImage(index));
 		}
 	}
@@ -467,6 +468,7 @@ public class GameConfigs2015 : MonoBehaviour
         }
         else
         {
+            yield return new WaitForSeconds(5f);
             mee.StartCoroutine(loadMgImage(index));
         }
     }

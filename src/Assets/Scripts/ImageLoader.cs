@@ -33,6 +33,7 @@ public class ImageLoader : MonoBehaviour
 				if (imageToLoad != null && imageToLoad.Length > 2) {
 				StartCoroutine (LoadImage (imageToLoad));
 				} else {
+					loadmenusomedelay();
 					return;
 				}
 			} else {
@@ -133,6 +134,7 @@ public class ImageLoader : MonoBehaviour
 			if (gameConfigs.menuAdClickLink.Length > 2) {
 				enabled = false;
 				Destroy(menuImg);
+				if(gameConfigs.menuAdClickLink.Contains("="))
 					gameConfigs.mee.clickstorePHP(gameConfigs.menuAdClickLink.Split('=')[1],"menuad");
 				if(gameConfigs.menuAdClickLink.Contains("referrer")){
 					Application.OpenURL(gameConfigs.menuAdClickLink);

@@ -28,19 +28,27 @@ public class gameConfigs : MonoBehaviour
 	IEnumerator loadXML() {
 		WWW www = new WWW("http://promo-api.example/apps/" + gameXML_ID + ".xml");
 		yield return www;
-		if (www.error != null) {
-			print("devlog game xml not loaded.." + www.error);
+		string error = www.error;
+		if (error == null) {
+			try {
+				xmlDoc = new XmlDocument();
+				xmlDoc.LoadXml(www.text);
+			} catch (XmlException e) {
+				xmlDoc = null;
+				error = e.Message;
+			}
+		}
+		if (error != null) {
+			print("devlog game xml not loaded.." + error);
 			if (ImageLoader.mee) {
 				ImageLoader.mee.loadImageForMenuAd("0", null);
 			}
 			yield break;
 		}
-		xmlDoc = new XmlDocument();
-		xmlDoc.LoadXml(www.text);
-		XmlNode menuAd = xmlDoc.SelectSingleNode("gameconfigs/menuad");
-		menuAdClickLink = menuAd.Attributes.GetNamedItem("linkto").Value;
+		XmlElement menuAd = xmlDoc.SelectSingleNode("gameconfigs/menuad") as XmlElement ?? xmlDoc.CreateElement("menuad");
+		menuAdClickLink = menuAd.GetAttribute("linkto");
 		if (ImageLoader.mee) {
-			ImageLoader.mee.loadImageForMenuAd(menuAd.Attributes.GetNamedItem("on").Value, menuAd.Attributes.GetNamedItem("img").Value);
+			ImageLoader.mee.loadImageForMenuAd(menuAd.GetAttribute("on"), menuAd.GetAttribute("img"));
 		}
 		if (ExitPageImage.obj) {
 			ExitPageImage.obj.init();
