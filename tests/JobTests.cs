@@ -1,4 +1,4 @@
-// One test for each job of ../shared/JOBS.md, and the error paths they rest on. Each starts the game as the example
+// One test for each job of the scripts, and the error paths they rest on. Each starts the game as the example
 // does, with the server stand-in on a free loopback port, runs frames, and reads what the stand-ins print and store.
 using System.Net;
 using System.Net.Sockets;

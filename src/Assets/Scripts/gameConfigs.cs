@@ -1,5 +1,5 @@
-// gameConfigs, missing from the first commit: written from what GameConfigs2015, ImageLoader and ExitPageImage use.
-// It downloads the game's XML config from the promo server and hands it on to them.
+// gameConfigs: downloads the game's XML config from the promo server and hands it on to ImageLoader, ExitPageImage
+// and GameConfigs2015; also the phone calls and the click store they share.
 using System.Collections;
 using System.Xml;
 using UnityEngine;
