@@ -137,11 +137,11 @@ public class GameConfigs2015 : MonoBehaviour
     public static void share()
     {
        
-        string refUrll = "https://play.google.com/store/apps/details?id=" + gameConfigs.gamePackageID;
+        string storeUrl = "https://play.google.com/store/apps/details?id=" + gameConfigs.gamePackageID;
 
 		using (var pluginClass = new AndroidJavaClass("com.bribevia.moregames.webViewClass"))
         {
-			pluginClass.CallStatic("nativeshare", refUrll, gameConfigs.mee.gameName + "\n" + gameConfigs.mee.description);
+			pluginClass.CallStatic("nativeshare", storeUrl, gameConfigs.mee.gameName + "\n" + gameConfigs.mee.description);
         }
 
     }
@@ -185,9 +185,9 @@ public class GameConfigs2015 : MonoBehaviour
 		}
 	}
 	public static bool PromoCodeActivated=false;
-	public void onPromoCode(string dataa)
+	public void onPromoCode(string answer)
 	{
-		if(dataa == "yes"){
+		if(answer == "yes"){
 			if(string.IsNullOrEmpty(PlayerPrefs.GetString("IsPromocodeUsed",string.Empty))){
 				PlayerPrefs.SetString("IsPromocodeUsed","Used");
 				gameConfigs.mee.jarToast("Successfully Promo Code activated..!");
@@ -209,14 +209,14 @@ public class GameConfigs2015 : MonoBehaviour
 		}
 	}
 
-	IEnumerator storeEmail (string lvl) {
+	IEnumerator storeEmail (string email) {
 
-		if(lvl.Contains(".xml"))
+		if(email.Contains(".xml"))
 		{
-			lvl = lvl.Split('.')[0];
+			email = email.Split('.')[0];
 		}
 
-		WWW www = new WWW ("http://promo-api.example/apps/bribevia_emailid.php?emailid="+Uri.EscapeDataString(lvl)+"&gameno="+gameConfigs.mee.gameXML_ID);
+		WWW www = new WWW ("http://promo-api.example/apps/bribevia_emailid.php?emailid="+Uri.EscapeDataString(email)+"&gameno="+gameConfigs.mee.gameXML_ID);
 
 		yield return www;
 		if (www.error == null) {
@@ -224,18 +224,18 @@ public class GameConfigs2015 : MonoBehaviour
 		}
 	}
 
-	IEnumerator referrerstore (string lvl) {
-        string strr;
-        if (lvl.Contains("_"))
+	IEnumerator referrerstore (string referrer) {
+        string url;
+        if (referrer.Contains("_"))
         {
-            strr = "http://downloads-api.example/gamedownload/download.php?download_from=" + lvl.Split('_')[0] + "&download_to="+gameConfigs.gamePackageID+"&d_type=" + lvl.Split('_')[1];
+            url = "http://downloads-api.example/gamedownload/download.php?download_from=" + referrer.Split('_')[0] + "&download_to="+gameConfigs.gamePackageID+"&d_type=" + referrer.Split('_')[1];
         }
         else
         {
-            strr = "http://downloads-api.example/gamedownload/download.php?download_from=" + lvl + "&download_to="+gameConfigs.gamePackageID;
+            url = "http://downloads-api.example/gamedownload/download.php?download_from=" + referrer + "&download_to="+gameConfigs.gamePackageID;
         }
 
-        WWW www = new WWW(strr);
+        WWW www = new WWW(url);
 		
 		yield return www;
 		processingRef = false;
@@ -323,11 +323,11 @@ public class GameConfigs2015 : MonoBehaviour
 
     public  void setMoreGames()
     {
-        var nodeDcu = gameConfigs.mee.xmlDoc.SelectNodes("gameconfigs/DownLoadFreegame")[0];
-		if(nodeDcu!=null)
+        var nodeFreegame = gameConfigs.mee.xmlDoc.SelectNodes("gameconfigs/DownLoadFreegame")[0];
+		if(nodeFreegame!=null)
 		{
-			DownLoadFreegameImg=nodeDcu.Attributes.GetNamedItem("FreegameImg").Value;
-			DownLoadFreegameData=nodeDcu.Attributes.GetNamedItem("FreegameLink").Value;
+			DownLoadFreegameImg=nodeFreegame.Attributes.GetNamedItem("FreegameImg").Value;
+			DownLoadFreegameData=nodeFreegame.Attributes.GetNamedItem("FreegameLink").Value;
 		}
 
 		var nodeMG = gameConfigs.mee.xmlDoc.SelectNodes("gameconfigs/moregamepngs")[0];
@@ -376,11 +376,11 @@ public class GameConfigs2015 : MonoBehaviour
         if  (gameConfigs.mee.xmlDoc.SelectNodes("gameconfigs/menu").Count<=0){
             yield break;
         }
-        XmlNode newGames = gameConfigs.mee.xmlDoc.SelectNodes("gameconfigs/menu")[0];
+        XmlNode menuNode = gameConfigs.mee.xmlDoc.SelectNodes("gameconfigs/menu")[0];
 
-        string iconPath = newGames.Attributes.GetNamedItem("icon").Value;
-        IconBundleID = newGames.Attributes.GetNamedItem("id").Value;
-        string needNewGame = newGames.Attributes.GetNamedItem("on").Value;
+        string iconPath = menuNode.Attributes.GetNamedItem("icon").Value;
+        IconBundleID = menuNode.Attributes.GetNamedItem("id").Value;
+        string needNewGame = menuNode.Attributes.GetNamedItem("on").Value;
 
         if (needNewGame.Length > 0)
         {
@@ -473,9 +473,9 @@ public class GameConfigs2015 : MonoBehaviour
         }
     }
     
-    public static IEnumerator loadImage(string imgg) {
+    public static IEnumerator loadImage(string imageUrl) {
 		
-		WWW loadpng = new WWW(imgg); 
+		WWW loadpng = new WWW(imageUrl); 
 		yield return loadpng;
 		if (loadpng.error == null){
 			Texture newImgTex = loadpng.texture;
