@@ -441,9 +441,8 @@ public class GameConfigs2015 : MonoBehaviour
 		WWW loadpng = new WWW(allFreegamesImgData[index]); 
 		yield return loadpng;
 		if (loadpng != null && loadpng.error == null) {
-			Texture newImgTex = loadpng.texture;
 			if(!FreeGameImages.ContainsKey(allFreegamesLinkData[index])){
-				FreeGameImages.Add(allFreegamesLinkData[index],newImgTex);
+				FreeGameImages.Add(allFreegamesLinkData[index],loadpng.texture);
 			}
 		} else
 		{
@@ -459,11 +458,9 @@ public class GameConfigs2015 : MonoBehaviour
         yield return loadpng;
         if (loadpng != null && loadpng.error == null)
         {
-            Texture newImgTex = loadpng.texture;
-            
             if (!MoreGameImages.ContainsKey(allMoregamesImgData[index]))
             {
-                MoreGameImages.Add(allMoregamesImgData[index], newImgTex);
+                MoreGameImages.Add(allMoregamesImgData[index], loadpng.texture);
             }
         }
         else
@@ -478,8 +475,7 @@ public class GameConfigs2015 : MonoBehaviour
 		WWW loadpng = new WWW(imageUrl); 
 		yield return loadpng;
 		if (loadpng.error == null){
-			Texture newImgTex = loadpng.texture;
-			newGamePic=newImgTex;
+			newGamePic=loadpng.texture;
 			
 		}else
 		{

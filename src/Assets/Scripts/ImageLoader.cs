@@ -39,9 +39,6 @@ public class ImageLoader : MonoBehaviour
 			} else {
 				
 			print("devlog nomenu ad require..");
-				GameObject gameConfigObj = GameObject.Find ("GameConfigs2015");
-				if(gameConfigObj!=null){
-				}
 				if(menuLevelLoadTime!=0){
 			Invoke("loadmenusomedelay",menuLevelLoadTime);
 				}else{
@@ -106,9 +103,6 @@ public class ImageLoader : MonoBehaviour
 	void menuClickFun(){
 		Destroy(menuImg);
 		enabled = false;
-		GameObject gameConfigObj = GameObject.Find ("GameConfigs2015");
-		if(gameConfigObj!=null){
-		}
 			loadmenusomedelay();
 	}
 	public void UrLFgGames ()
