@@ -10,7 +10,6 @@ public class ExitPageImage:MonoBehaviour {
 	public static string linkToTryMe=string.Empty ;
 	public static string linkToTryMeImageLink =string.Empty ;
 	
-	 public ExitPageImage(){}
 	private void Awake() {
 		obj=this;
 	}
@@ -24,10 +23,10 @@ public class ExitPageImage:MonoBehaviour {
 	public void init() {
 		if(gameConfigs.mee && gameConfigs.mee.xmlDoc!=null){
 			XmlNodeList nodeForExitPage = gameConfigs.mee.xmlDoc.SelectNodes("gameconfigs/exitpopupimg");
-			XmlNode nodeForFreeGames = nodeForExitPage[0];
+			XmlNode exitPopupNode = nodeForExitPage[0];
 		
-			linkToTryMe= nodeForFreeGames.Attributes.GetNamedItem("linkto").Value;
-			linkToTryMeImageLink=nodeForFreeGames.Attributes.GetNamedItem("img").Value;
+			linkToTryMe= exitPopupNode.Attributes.GetNamedItem("linkto").Value;
+			linkToTryMeImageLink=exitPopupNode.Attributes.GetNamedItem("img").Value;
 			StartCoroutine(LoadImage());
 			Debug.Log( "Exit image loading in start...." );
 		}
@@ -48,8 +47,8 @@ public class ExitPageImage:MonoBehaviour {
 	public void AfterClick(){
 		if(gameConfigs.mee && gameConfigs.mee.xmlDoc!=null){
 			XmlNodeList nodeForExitPage = gameConfigs.mee.xmlDoc.SelectNodes("gameconfigs/exitpopupimg");
-			XmlNode nodeForFreeGames = nodeForExitPage[0];		
-			string exitPagelinkTo= nodeForFreeGames.Attributes.GetNamedItem("linkto").Value;
+			XmlNode exitPopupNode = nodeForExitPage[0];		
+			string exitPagelinkTo= exitPopupNode.Attributes.GetNamedItem("linkto").Value;
 			if(exitPagelinkTo!=null && linkToTryMe.Length>2){
 				Debug.Log("dev  EXITPAGE="+exitPagelinkTo);
 				if (GameObject.Find ("H_Scroller")) {

@@ -27,9 +27,9 @@ public class ImageLoader : MonoBehaviour
 
 	public void loadImageForMenuAd(string menuAdVal,string imageToLoad)
 	{
-			int ss;
-			int.TryParse(menuAdVal,out ss);
-			if (ss == 1) {
+			int menuAdOn;
+			int.TryParse(menuAdVal,out menuAdOn);
+			if (menuAdOn == 1) {
 				if (imageToLoad != null && imageToLoad.Length > 2) {
 				StartCoroutine (LoadImage (imageToLoad));
 				} else {
@@ -56,9 +56,9 @@ public class ImageLoader : MonoBehaviour
 		gameConfigs.LoadedNextScene=true;
 		}	 
 
-	IEnumerator LoadImage(string imgg) {
+	IEnumerator LoadImage(string imageUrl) {
 		isShowingMenuAd = true;
-		www2 = new WWW (imgg); 
+		www2 = new WWW (imageUrl); 
 		yield return www2;
 		if (www2.error == null) {
 			menuImg = FgAds;
@@ -67,7 +67,7 @@ public class ImageLoader : MonoBehaviour
 
 		} else {
 			loadmenusomedelay();
-			print("devlog pic png NOT loaded IO="+imgg);
+			print("devlog pic png NOT loaded IO="+imageUrl);
 			}
 
 	}
@@ -107,7 +107,7 @@ public class ImageLoader : MonoBehaviour
 	}
 	public void UrLFgGames ()
 	{
-		MovementControl (Input.mousePosition);
+		menuAdClicked (Input.mousePosition);
 	}
 
 
@@ -122,7 +122,7 @@ public class ImageLoader : MonoBehaviour
 		}
 	}
 
-	void MovementControl (Vector2 position)
+	void menuAdClicked (Vector2 position)
 	{
 		if (menuImg && menuImg.GetComponent<UnityEngine.UI.RawImage>()) {
 			if (gameConfigs.menuAdClickLink.Length > 2) {
