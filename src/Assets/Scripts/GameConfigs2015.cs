@@ -385,9 +385,7 @@ public class GameConfigs2015 : MonoBehaviour
         if (needNewGame.Length > 0)
         {
 
-            int IsNeedMenuTryGameValue = int.Parse(needNewGame);
-
-            if (IsNeedMenuTryGameValue > 0)
+            if (int.Parse(needNewGame) > 0)
             {
                 IsNeedMenuTryGame = true;
             }
